@@ -82,6 +82,9 @@ public class PlayUI : MonoBehaviour
         ispinMoving = false;
         isdiceRotating = false;
         isIndicate = false;
+        backBtn.enabled = true;
+        waitingLbl.text = "Waiting for players...";
+        waitingLbl.transform.parent.gameObject.SetActive(true);
 
         DefaultTurnColor();
 

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CustomizeRotate : MonoBehaviour
+{
+    void Update()
+    {
+        transform.Rotate(transform.forward, -3);
+    }
+}
