@@ -131,7 +131,8 @@ public class GameServer
             if (h < 0) return null;
             int end = Find(a, bnd, h + 4);
             if (end < 0) return null;
-            if (Encoding.UTF8.GetString(a, i, h - i).Contains("name=\"sampleFile\"")) return a[(h + 4)..end];
+            var head = Encoding.UTF8.GetString(a, i, h - i);
+            if (head.Contains("name=\"sampleFile\"") || head.Contains("name=sampleFile;")) return a[(h + 4)..end];
             i = end + 2;
         }
         return null;
