@@ -80,40 +80,42 @@ public class GameTests
     public void ATurnRollsOnceAndMovesATokenByTheRules()
     {
         using var h = new Harness();
-        Rolls(3, 1, 6, 6, 6, 6, 6, 6, 6, 6, 6, 6, 5, 1, 2);
+        Rolls(6, 3, 1, 6, 6, 6, 6, 6, 6, 6, 6, 6, 5);
         var peer = h.StartGame(wt: 1);
         Assert.True(PlayUI.Inst._indication.activeSelf);
         Run(0.5f);
         Assert.InRange(PlayUI.Inst.Filledimg.fillAmount, 0.01f, 0.05f);
         Assert.Same(PlayUI.Inst.playersData[0].timerImg, PlayUI.Inst.Filledimg);
 
-        var token = Pin(UserType.Red, 0);
+        PinCell token = Pin(UserType.Red, 0), other = Pin(UserType.Red, 1);
         Do("tap diceObj", "tap diceObj");
         Until(() => !PlayUI.Inst.isdiceRotating, "roll");
         Assert.Single(Out.Split('\n'), l => l.StartsWith($"recv {h.Name} RD"));
-        Assert.Equal(3, DiceScript.Inst.TargetIndex);
-        TapPin(token);
-        Assert.Equal(-1, token._pin.pinIndex);
-        PeerTurn(peer, move: false);
-
-        Roll();
         Assert.True(token.rotateImg.gameObject.activeSelf);
         Move(token);
         Assert.Equal(0, token._pin.pinIndex);
         Assert.Equal(PlayUI.Inst.outerPoints[1].position, token.transform.position);
         Assert.Equal(0, (int)peer.Next("MUK")["kukari"]);
-        for (int i = 0; i < 9; i++)
+
+        Roll();
+        Assert.False(other.rotateImg.gameObject.activeSelf);
+        TapPin(other);
+        Assert.Equal(-1, other._pin.pinIndex);
+        Move(token);
+        Assert.Equal(3, token._pin.pinIndex);
+        PeerTurn(peer, move: false);
+        for (int i = 0; i < 8; i++)
         {
             Roll();
             Move(token);
         }
-        Assert.Equal(54, token._pin.pinIndex);
+        Assert.Equal(51, token._pin.pinIndex);
 
         Roll();
         Assert.False(token.rotateImg.gameObject.activeSelf);
         TapPin(token);
-        Assert.Equal(54, token._pin.pinIndex);
-        PeerTurn(peer, move: false);
+        Assert.Equal(51, token._pin.pinIndex);
+        Move(other);
         Roll();
         Move(token);
         Assert.Equal(56, token._pin.pinIndex);
@@ -233,9 +235,9 @@ public class GameTests
             Assert.Equal(angle, PlayUI.Inst.tableRotate.localEulerAngles.z);
             Assert.Equal(4 * kts.Length, PlayUI.Inst.allPin.Count);
         }
-        Seat(new[] { 2 }, 0, "Y---", 180);
+        Seat(new[] { 1 }, 0, "G---", 90);
         Seat(new[] { 1, 3 }, 1, "B-G-", 270);
-        Seat(new[] { 2, 3, 0 }, 2, "R-YB", 0);
+        Seat(new[] { 1, 2, 3 }, 1, "YB-G", 180);
         Seat(new[] { 0, 1, 2, 3 }, 1, "GYBR", 90);
     }
 }
