@@ -50,10 +50,9 @@ public static class Program
         {
             case "send":
                 // A button's onClick, or the phone's answer: the named object's public method.
-                var script = Find(w[1]).GetComponents<MonoBehaviour>().First(c => c.GetType().GetMethod(w[2]) != null);
-                var method = script.GetType().GetMethod(w[2]);
-                var args = method.GetParameters().Select(p => Convert.ChangeType(w[3], p.ParameterType)).ToArray();
-                method.Invoke(script, args);
+                var (script, method) = Find(w[1]).GetComponents<MonoBehaviour>()
+                    .Select(c => (c, c.GetType().GetMethod(w[2]))).First(s => s.Item2 != null);
+                method.Invoke(script, method.GetParameters().Select(p => Convert.ChangeType(w[3], p.ParameterType)).ToArray());
                 break;
             case "type":
                 Find(w[1]).GetComponent<InputField>().text = line.Trim().Split(' ', 3)[2];
