@@ -34,7 +34,7 @@ public class LeaderboardUI : MonoBehaviour
 
     private void Update()
     {
-        if (Input.GetKey(KeyCode.Escape))
+        if (Input.GetKeyDown(KeyCode.Escape))
         {            
             if (transform.localScale.x == 1)
                 onCloseLeaderboard();

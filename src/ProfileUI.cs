@@ -22,10 +22,10 @@ public class ProfileUI : MonoBehaviour
 
 	private void Update()
 	{
-		if (Input.GetKey(KeyCode.Escape))
+		if (Input.GetKeyDown(KeyCode.Escape))
 		{
 			// Exact scale of one marks the panel as open, so Escape only closes a visible panel;
-			// while the key is held, the close tween is started again every frame.
+			// only the frame the key goes down counts, so holding it starts one close tween.
 			if (transform.localScale.x.Equals(1f))
 			{
 				OnProfileBtnClick("close");

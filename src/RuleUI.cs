@@ -16,7 +16,7 @@ public class RuleUI : MonoBehaviour
 
 	private void Update()
 	{
-		if (Input.GetKey(KeyCode.Escape))
+		if (Input.GetKeyDown(KeyCode.Escape))
 		{
 			// Only acts while fully open; a scale of zero means hidden.
 			if (transform.localScale.x.Equals(1f))

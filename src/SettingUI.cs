@@ -22,7 +22,7 @@ public class SettingUI : MonoBehaviour
 
 	private void Update()
 	{
-		if (Input.GetKey(KeyCode.Escape))
+		if (Input.GetKeyDown(KeyCode.Escape))
 		{
 			if (transform.localScale.x.Equals(1f))
 			{

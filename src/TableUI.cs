@@ -36,7 +36,7 @@ public class TableUI : MonoBehaviour
 
 	private void Update()
 	{
-		if (Input.GetKey(KeyCode.Escape))
+		if (Input.GetKeyDown(KeyCode.Escape))
 		{
 			if (transform.localScale.x.Equals(1f))
 			{

@@ -16,7 +16,7 @@ public class WinTypeUI : MonoBehaviour
 
 	private void Update()
 	{
-		if (Input.GetKey(KeyCode.Escape))
+		if (Input.GetKeyDown(KeyCode.Escape))
 		{
 			if (transform.localScale.x.Equals(1f))
 			{

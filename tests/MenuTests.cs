@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using static Harness;
@@ -135,9 +136,15 @@ public class MenuTests
         h.Login();
         Do("send DashboardUI OnDashboardBtnClick rule");
         Assert.True(Open(RuleUI.Inst));
-        Do("send RuleUI OnRuleBtnClick close");
+        // Escape held over several frames closes the panel once, with one click.
+        Run(0.6f);
+        ClearOut();
+        Engine.keys.Add(KeyCode.Escape);
+        Run(0.15f);
+        Engine.keys.Clear();
         Run(0.5f);
         Assert.False(Open(RuleUI.Inst));
+        Assert.Single(Regex.Matches(Out, "Sound "));
 
         var peer = new Peer();
         Do("send DashboardUI OnDashboardBtnClick leaderboard");

@@ -366,8 +366,9 @@ namespace UnityEngine
         internal static readonly List<(MonoBehaviour target, string method, float time)> invokes = new List<(MonoBehaviour, string, float)>();
         internal static readonly List<Object> doomed = new List<Object>();
         internal static int frame;
-        /// <summary>Keys held during the next frames; Input.GetKey reads them.</summary>
+        /// <summary>Keys held during the next frames; Input.GetKey reads them, GetKeyDown the frame they go down.</summary>
         public static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> keysBefore = new HashSet<KeyCode>();
 
         public static void Frame(float step)
         {
@@ -384,6 +385,8 @@ namespace UnityEngine
                     if (b.Running && c.frame != frame && b.routines.Contains(c)) Guard(() => { if (c.Step()) b.routines.Remove(c); });
             foreach (var o in doomed.ToArray()) Object.DestroyImmediate(o);
             doomed.Clear();
+            keysBefore.Clear();
+            keysBefore.UnionWith(keys);
         }
 
         /// <summary>Destroys every scripted object, so a new scene can be built.</summary>
@@ -394,6 +397,7 @@ namespace UnityEngine
             invokes.Clear();
             doomed.Clear();
             keys.Clear();
+            keysBefore.Clear();
         }
 
         // As in Unity, an exception in one script is printed and the frame goes on.
