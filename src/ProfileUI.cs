@@ -74,7 +74,9 @@ public class ProfileUI : MonoBehaviour
 				AndroidNativeListener.Inst.ShowToastMessage("Upload error!", 2);
 				yield break;
 			}
-			profileImg.texture = GS.Inst.defaultProfile;
+			Texture2D uploaded = new Texture2D(2, 2);
+			uploaded.LoadImage(bytes);
+			profileImg.texture = uploaded;
 			AndroidNativeListener.Inst.ShowToastMessage("Upload successfully.", 2);
 			www.Dispose();
 			// The response may be wrapped in pre tags, which are removed before parsing so

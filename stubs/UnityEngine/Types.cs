@@ -95,7 +95,14 @@ namespace UnityEngine
     }
 
     public class Texture : Object { }
-    public class Texture2D : Texture { public byte[] data; }
+    public class Texture2D : Texture
+    {
+        public byte[] data;
+        public Texture2D() { }
+        public Texture2D(int width, int height) { }
+        /// <summary>Keeps the file's bytes; nothing is decoded.</summary>
+        public bool LoadImage(byte[] bytes) { data = bytes; return true; }
+    }
     public class Sprite : Object { }
     public class AudioClip : Object { }
 
