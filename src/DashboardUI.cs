@@ -21,6 +21,11 @@ public class DashboardUI : MonoBehaviour
         GS.OnOpenUI += OpenDashboardUI;
     }
 
+    void OnDisable()
+    {
+        GS.OnOpenUI -= OpenDashboardUI;
+    }
+
     void OpenDashboardUI(string str)
     {
         if (str == "Dashboard")

@@ -45,12 +45,6 @@ public class GS : MonoBehaviour
         internetAvail = Application.internetReachability != NetworkReachability.NotReachable;
     }
 
-    // Screens subscribe without unsubscribing; drop them with the scene.
-    void OnDestroy()
-    {
-        OnOpenUI = null;
-    }
-
     public static void OpenScreenUI(string str)
     {
         OnOpenUI?.Invoke(str);

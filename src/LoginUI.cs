@@ -27,6 +27,11 @@ public class LoginUI : MonoBehaviour
         GS.OnOpenUI += OpenLoginUI;
     }
 
+    private void OnDisable()
+    {
+        GS.OnOpenUI -= OpenLoginUI;
+    }
+
     IEnumerator Start()
     {
         uName = PlayerPrefs.GetString("uname", string.Empty);

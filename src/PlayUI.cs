@@ -110,6 +110,11 @@ public class PlayUI : MonoBehaviour
         GS.OnOpenUI += OpenPlayUI;
     }
 
+    void OnDisable()
+    {
+        GS.OnOpenUI -= OpenPlayUI;
+    }
+
     internal void SetBoard()
     {        
         ClearPlay();
