@@ -56,6 +56,7 @@ public class IMGLoader : MonoBehaviour
             isLoaded = true;
             icon.texture = www.texture;
         }
+        www.Dispose();
     }
 
     private void Update()
