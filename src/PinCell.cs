@@ -70,8 +70,8 @@ public class PinCell : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
         }
         else if (_pin.pinIndex != -1)   // Forword Motion
         {
-            // movePath holds 57 entries: home slot plus 51 outer and 6 inner cells, so 56 is the
-            // last cell and any roll past it is ignored.
+            // movePath holds 58 entries: home slot plus 51 outer and 6 inner cells, so pinIndex 56
+            // (movePath[57]) is the last cell and any roll past it is ignored.
             int _futureIndex = _pin.pinIndex + DiceScript.Inst.TargetIndex;
 
             if (_futureIndex < 57)
