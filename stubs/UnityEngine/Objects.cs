@@ -366,7 +366,7 @@ namespace UnityEngine
         internal static readonly List<(MonoBehaviour target, string method, float time)> invokes = new List<(MonoBehaviour, string, float)>();
         internal static readonly List<Object> doomed = new List<Object>();
         internal static int frame;
-        /// <summary>Keys held during the next frames; Input.GetKey reads them, GetKeyDown the frame they go down.</summary>
+        /// <summary>Keys held during the next frames; Input.GetKeyDown is true in the frame they go down.</summary>
         public static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> keysBefore = new HashSet<KeyCode>();
 
