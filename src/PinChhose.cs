@@ -15,7 +15,7 @@ public class PinChhose : MonoBehaviour, IPointerClickHandler
 
     void OnEnable()
     {
-        ChoosePinUI.onChoosePin += CoilPickUps;
+        ChoosePinUI.onChoosePin += OnPinChosen;
     }
 
     /// <summary>
@@ -23,10 +23,10 @@ public class PinChhose : MonoBehaviour, IPointerClickHandler
     /// </summary>
     void OnDisable()
     {
-        ChoosePinUI.onChoosePin -= CoilPickUps;
+        ChoosePinUI.onChoosePin -= OnPinChosen;
     }
 
-    private void CoilPickUps(string str)
+    private void OnPinChosen(string str)
     {
         GS.Inst.PlaySFX(0);
       
