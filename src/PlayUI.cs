@@ -509,7 +509,7 @@ public class PlayUI : MonoBehaviour
     {
         index = (int)GS.Inst._currentturn;
 
-        TurnIndiCation();
+        CurrentTurnColor();
         isIndicate = true;
         DefaultTurnColor();
         StopRotating();
@@ -548,7 +548,7 @@ public class PlayUI : MonoBehaviour
         }
     }
 
-    void TurnIndiCation()
+    void CurrentTurnColor()
     {
         for (int i = 0; i < turnIndicator.Length; i++)
         {
