@@ -564,7 +564,7 @@ public class PlayUI : MonoBehaviour
 
     void InitPlayerData(int index, PlayerData _data, int[] indexs = null)
     {
-        TablePlayerInfo _tableData = new TablePlayerInfo((UserType)_data._userType);
+        TablePlayerInfo _tableData = new TablePlayerInfo(_data._userType);
         List<RectTransform> _pos = new List<RectTransform>();
 
         switch (index)

@@ -48,25 +48,23 @@ public class SettingUI : MonoBehaviour
 	public void OnSettingBtnClick(string str)
 	{
 		GS.Inst.PlaySFX(0);
-		string key = str;
 		// A null name would throw in TryGetValue, so it is ignored; unknown names fall through the
 		// lookup and do nothing.
-		if (key != null)
+		if (str != null)
 		{
 			int index;
 			if (btnIndexMap == null)
 			{
-				Dictionary<string, int> dictionary = new Dictionary<string, int>(7);
-				dictionary.Add("sound", 0);
-				dictionary.Add("vibrate", 1);
-				dictionary.Add("aboutus", 2);
-				dictionary.Add("privacy", 3);
-				dictionary.Add("statement", 4);
-				dictionary.Add("changepass", 5);
-				dictionary.Add("close", 6);
-				btnIndexMap = dictionary;
+				btnIndexMap = new Dictionary<string, int>(7);
+				btnIndexMap.Add("sound", 0);
+				btnIndexMap.Add("vibrate", 1);
+				btnIndexMap.Add("aboutus", 2);
+				btnIndexMap.Add("privacy", 3);
+				btnIndexMap.Add("statement", 4);
+				btnIndexMap.Add("changepass", 5);
+				btnIndexMap.Add("close", 6);
 			}
-			if (btnIndexMap.TryGetValue(key, out index))
+			if (btnIndexMap.TryGetValue(str, out index))
 			{
 				switch (index)
 				{
