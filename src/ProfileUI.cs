@@ -89,7 +89,6 @@ public class ProfileUI : MonoBehaviour
 			// the URL.
 			GS.Inst.userdata.profilePicUrl = jdata.GetField("image").ToString().Trim('"');
 		}
-		yield break;
 	}
 
 	public void OnProfileBtnClick(string str)

@@ -17,7 +17,6 @@ public class WhiteGlow : MonoBehaviour
 		yield return new WaitForSecondsRealtime(0.2f);
 		transform.localScale = Vector3.one;
 		iTween.ScaleTo(gameObject, iTween.Hash("scale", Vector3.zero, "time", 0.5f, "easetype", iTween.EaseType.easeInExpo, "oncomplete", "DestroyOBJ", "oncompletetarget", gameObject));
-		yield break;
 	}
 
 	private void DestroyOBJ()
